@@ -43,6 +43,7 @@ namespace RALRORIO.OpenNI {
 	}
 	public class ErrorCollection : IDisposable {
 		internal unsafe XnEnumerationErrors *_;
+		public unsafe ErrorCollection() { fixed (XnEnumerationErrors **p = &_) Check(Unsafe.xnEnumerationErrorsAllocate(p)); }
 
 		/// <summary>
 		/// Any nonzero status throws, with the code as eight hex digits and the native message
@@ -56,6 +57,7 @@ namespace RALRORIO.OpenNI {
 			ErrorCollectionIterator _this;
 			_this._ = this;
 			_this.iterator = Unsafe.xnEnumerationErrorsGetFirst(this._);
+			_this.started = false;
 			return _this;
 		}
 		private unsafe void Release() {
@@ -85,13 +87,15 @@ namespace RALRORIO.OpenNI {
 		internal ErrorCollection _;
 		[CLSCompliant(false)]
 		internal unsafe XnModuleError *iterator;
+		internal bool started;
 
 		[CLSCompliant(false)]
 		public unsafe ErrorCollectionIterator(ErrorCollection _) {
 			this._ = _;
 			iterator = Unsafe.xnEnumerationErrorsGetFirst(_._);
+			started = false;
 		}
-		public unsafe void Reset() { iterator = Unsafe.xnEnumerationErrorsGetFirst(_._); }
+		public unsafe void Reset() { iterator = Unsafe.xnEnumerationErrorsGetFirst(_._); started = false; }
 		
 		public unsafe Status Current { get {
 			// A null cursor, on an empty list or past the end, reads as Status.Ok rather than
@@ -107,8 +111,9 @@ namespace RALRORIO.OpenNI {
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool MoveNext() {
 			if (iterator == null) return false;
+			if (!started) return started = true;
 			iterator = Unsafe.xnEnumerationErrorsGetNext(iterator);
-			return true;
+			return iterator != null;
 		}
 		public void Dispose() {}
 	}
@@ -167,6 +172,7 @@ namespace RALRORIO.OpenNI {
 	public class Context : IDisposable {
 
 		internal unsafe XnContext *_;
+		public unsafe Context() { fixed (XnContext **p = &_) Check(Unsafe.xnInit(p)); }
 		/// <summary>
 		/// Start and Stop hand the status back to the caller. WaitAndUpdateAll throws instead.
 		/// </summary>
@@ -273,6 +279,10 @@ namespace RALRORIO.OpenNI {
 		internal unsafe XnInternalNodeData *_;
 		internal Context context;
 		public Node() {}
+		internal unsafe void Create(Context context, ErrorCollection errors, int type) {
+			this.context = context;
+			fixed (XnInternalNodeData **p = &_) ErrorCollection.Check(Unsafe.xnCreateAnyProductionTree(context._, type, null, p, errors == null ? null : errors._));
+		}
 	}
 	
 	public abstract class Generator : Node {
@@ -294,6 +304,7 @@ namespace RALRORIO.OpenNI {
 	
 	
 	public class SceneAnalyzer : Node {
+		public SceneAnalyzer(Context context, ErrorCollection errors) { Create(context, errors, 10); }
 
 		[CLSCompliant(false)]
 		public unsafe IntPtr LabelMap {
@@ -308,6 +319,7 @@ namespace RALRORIO.OpenNI {
 	
 	
 	public class ImageGenerator : Generator {
+		public ImageGenerator(Context context, ErrorCollection errors) { Create(context, errors, 3); }
 
 		[CLSCompliant(false)]
 		public unsafe IntPtr Map {
@@ -324,6 +336,7 @@ namespace RALRORIO.OpenNI {
 	public class UserGenerator : Generator, IDisposable {
 
 		private System.Runtime.InteropServices.GCHandle holder;
+		public UserGenerator(Context context, ErrorCollection errors) { Create(context, errors, 6); }
 		[CLSCompliant(false)]
 		private unsafe void * userCallbackHandle;
 		[CLSCompliant(false)]
@@ -462,6 +475,7 @@ namespace RALRORIO.OpenNI {
 	
 	
 	public class DepthGenerator : Generator {
+		public DepthGenerator(Context context, ErrorCollection errors) { Create(context, errors, 2); }
 
 		[CLSCompliant(false)]
 			public unsafe IntPtr Map {

@@ -30,6 +30,9 @@ namespace RALRORIO.OpenNI {
 	internal static unsafe class Unsafe {
 		const string Lib = "OpenNI";
 		[DllImport(Lib)] public static extern sbyte* xnGetStatusString(uint status);
+		[DllImport(Lib)] public static extern uint xnInit(XnContext** context);
+		[DllImport(Lib)] public static extern uint xnEnumerationErrorsAllocate(XnEnumerationErrors** errors);
+		[DllImport(Lib)] public static extern uint xnCreateAnyProductionTree(XnContext* context, int type, void* query, XnInternalNodeData** node, XnEnumerationErrors* errors);
 		[DllImport(Lib)] public static extern uint xnStartGeneratingAll(XnContext* context);
 		[DllImport(Lib)] public static extern uint xnStopGeneratingAll(XnContext* context);
 		[DllImport(Lib)] public static extern uint xnWaitAndUpdateAll(XnContext* context);
