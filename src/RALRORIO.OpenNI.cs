@@ -336,7 +336,19 @@ namespace RALRORIO.OpenNI {
 	public class UserGenerator : Generator, IDisposable {
 
 		private System.Runtime.InteropServices.GCHandle holder;
-		public UserGenerator(Context context, ErrorCollection errors) { Create(context, errors, 6); }
+		public unsafe UserGenerator(Context context, ErrorCollection errors) {
+			Create(context, errors, 6);
+			holder = GCHandle.Alloc(this);
+			void *cookie = GCHandle.ToIntPtr(holder).ToPointer();
+			fixed (void **h = &userCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterUserCallbacks(_, onUserEntered, onUserLeft, cookie, h));
+			fixed (void **h = &calibrationCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterCalibrationCallbacks(_, onCalibrationStart, onCalibrationEnd, cookie, h));
+		}
+		// Static, so the delegates that native code holds stay alive.
+		private static unsafe UserGenerator From(void *cookie) { return (UserGenerator)GCHandle.FromIntPtr(new IntPtr(cookie)).Target; }
+		private static unsafe readonly XnUserHandler onUserEntered = (node, user, cookie) => From(cookie).PerformUserEntered(user);
+		private static unsafe readonly XnUserHandler onUserLeft = (node, user, cookie) => From(cookie).PerformUserLeft(user);
+		private static unsafe readonly XnUserHandler onCalibrationStart = (node, user, cookie) => From(cookie).PerformCalibrationStart(user);
+		private static unsafe readonly XnCalibrationEnd onCalibrationEnd = (node, user, success, cookie) => From(cookie).PerformCalibrationEnd(user, success);
 		[CLSCompliant(false)]
 		private unsafe void * userCallbackHandle;
 		[CLSCompliant(false)]

@@ -23,6 +23,8 @@ namespace RALRORIO.OpenNI {
 	internal struct XnModuleError {}
 
 	internal enum XnSkeletonJoint {}
+	internal unsafe delegate void XnUserHandler(XnInternalNodeData* node, uint user, void* cookie);
+	internal unsafe delegate void XnCalibrationEnd(XnInternalNodeData* node, uint user, int success, void* cookie);
 
 	/// <summary>
 	/// The native OpenNI 1.x C API, from Debian's libOpenNI.so.
@@ -58,6 +60,8 @@ namespace RALRORIO.OpenNI {
 		[DllImport(Lib)] public static extern uint xnRequestSkeletonCalibration(XnInternalNodeData* node, uint user, int force);
 		[DllImport(Lib)] public static extern uint xnSetSkeletonSmoothing(XnInternalNodeData* node, float factor);
 		[DllImport(Lib)] public static extern uint xnSetJointActive(XnInternalNodeData* node, XnSkeletonJoint joint, int state);
+		[DllImport(Lib)] public static extern uint xnRegisterUserCallbacks(XnInternalNodeData* node, XnUserHandler newUser, XnUserHandler lostUser, void* cookie, void** callback);
+		[DllImport(Lib)] public static extern uint xnRegisterCalibrationCallbacks(XnInternalNodeData* node, XnUserHandler start, XnCalibrationEnd end, void* cookie, void** callback);
 		[DllImport(Lib)] public static extern void xnUnregisterUserCallbacks(XnInternalNodeData* node, void* callback);
 		[DllImport(Lib)] public static extern void xnUnregisterCalibrationCallbacks(XnInternalNodeData* node, void* callback);
 	}
