@@ -9,9 +9,10 @@
 static const XnUInt32 W = 400, H = 300;
 static bool InView(XnUserID user, XnUInt32 frame) { return user == 1 ? frame >= 1 && frame <= 30 : user == 2 && frame >= 10; }
 
-#define NO_EVENT(Name) \
-	XnStatus RegisterTo##Name(XnModuleStateChangedHandler, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; } \
+#define NO_EVENT_OF(Name, Handler) \
+	XnStatus RegisterTo##Name(Handler, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; } \
 	void UnregisterFrom##Name(XnCallbackHandle) {}
+#define NO_EVENT(Name) NO_EVENT_OF(Name, XnModuleStateChangedHandler)
 
 // The generator and map-generator methods of all three nodes; Fill draws frame `frame`.
 template <class Base, class Pixel> class StandIn : public virtual Base {
@@ -113,10 +114,8 @@ public:
 	XnStatus GetUserPixels(XnUserID, XnSceneMetaData*) { return XN_STATUS_NOT_IMPLEMENTED; }
 	XnStatus RegisterUserCallbacks(XnModuleUserHandler newUser, XnModuleUserHandler lostUser, void* cookie, XnCallbackHandle& h) { Callbacks c = { newUser, lostUser, NULL, NULL, cookie }; return Add(c, h); }
 	void UnregisterUserCallbacks(XnCallbackHandle h) { Remove(h); }
-	XnStatus RegisterToUserExit(XnModuleUserHandler, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; }
-	void UnregisterFromUserExit(XnCallbackHandle) {}
-	XnStatus RegisterToUserReEnter(XnModuleUserHandler, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; }
-	void UnregisterFromUserReEnter(XnCallbackHandle) {}
+	NO_EVENT_OF(UserExit, XnModuleUserHandler)
+	NO_EVENT_OF(UserReEnter, XnModuleUserHandler)
 
 	XnStatus RequestCalibration(XnUserID user, XnBool) {
 		if (user > 2 || !InView(user, frame)) return XN_STATUS_NO_SUCH_USER;
@@ -160,12 +159,9 @@ public:
 	XnBool IsCalibrationData(XnUInt32) { return FALSE; }
 	XnBool NeedPoseForCalibration() { return FALSE; }
 	XnStatus GetCalibrationPose(XnChar* pose) { pose[0] = 0; return XN_STATUS_OK; }
-	XnStatus RegisterToCalibrationInProgress(XnModuleCalibrationInProgress, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; }
-	void UnregisterFromCalibrationInProgress(XnCallbackHandle) {}
-	XnStatus RegisterToCalibrationComplete(XnModuleCalibrationComplete, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; }
-	void UnregisterFromCalibrationComplete(XnCallbackHandle) {}
-	XnStatus RegisterToCalibrationStart(XnModuleCalibrationStart, void*, XnCallbackHandle& h) { h = this; return XN_STATUS_OK; }
-	void UnregisterFromCalibrationStart(XnCallbackHandle) {}
+	NO_EVENT_OF(CalibrationInProgress, XnModuleCalibrationInProgress)
+	NO_EVENT_OF(CalibrationComplete, XnModuleCalibrationComplete)
+	NO_EVENT_OF(CalibrationStart, XnModuleCalibrationStart)
 };
 
 template <class Node, XnProductionNodeType Type> class Exporter : public ModuleExportedProductionNode {
