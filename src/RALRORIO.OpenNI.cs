@@ -162,7 +162,7 @@ namespace RALRORIO.OpenNI {
 		
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
 			// Frees the unmanaged copy; the pointer from ToPointer must not be used after this.
-			if (disposing) Marshal.FreeHGlobal(h_);
+			if (disposing) { Marshal.FreeHGlobal(h_); h_ = IntPtr.Zero; }
 		}
 		public void Dispose() {
 			Dispose(true); GC.SuppressFinalize(this);
