@@ -42,8 +42,8 @@ namespace RALRORIO.OpenNI {
 		AlternativeViewPoint = 1,
 	}
 	public class ErrorCollection : IDisposable {
-		internal unsafe XnEnumerationErrors *_;
-		public unsafe ErrorCollection() { fixed (XnEnumerationErrors **p = &_) Check(Unsafe.xnEnumerationErrorsAllocate(p)); }
+		internal unsafe XnEnumerationErrors *handle;
+		public unsafe ErrorCollection() { fixed (XnEnumerationErrors **p = &handle) Check(Unsafe.xnEnumerationErrorsAllocate(p)); }
 
 		/// <summary>
 		/// Any nonzero status throws, with the code as eight hex digits and the native message
@@ -54,27 +54,27 @@ namespace RALRORIO.OpenNI {
 		}
 		[CLSCompliant(false)]
 		public unsafe ErrorCollectionIterator GetEnumerator() {
-			ErrorCollectionIterator _this;
-			_this._ = this;
-			_this.iterator = Unsafe.xnEnumerationErrorsGetFirst(this._);
-			_this.started = false;
-			return _this;
+			ErrorCollectionIterator enumerator;
+			enumerator.errors = this;
+			enumerator.iterator = Unsafe.xnEnumerationErrorsGetFirst(this.handle);
+			enumerator.started = false;
+			return enumerator;
 		}
 		private unsafe void Release() {
-			Unsafe.xnEnumerationErrorsFree(_);
+			Unsafe.xnEnumerationErrorsFree(handle);
 			// The pointer is zeroed after freeing so that it no longer refers to released native
 			// memory.
-			_ = (XnEnumerationErrors *)0;
+			handle = (XnEnumerationErrors *)0;
 		}
 		public unsafe void Clear() {
-			uint status = Unsafe.xnEnumerationErrorsClear(_);
+			uint status = Unsafe.xnEnumerationErrorsClear(handle);
 			if (status != 0) throw new Exception(string.Format("{0,0:X8}: {1}", status, new String (Unsafe.xnGetStatusString(status))));
 		}
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
 			if (disposing) {
-				Unsafe.xnEnumerationErrorsFree(_);
+				Unsafe.xnEnumerationErrorsFree(handle);
 				// Zeroing after the free keeps later code from reusing the released list.
-				_ = (XnEnumerationErrors *)0;
+				handle = (XnEnumerationErrors *)0;
 			}
 		}
 		public void Dispose() {
@@ -84,18 +84,18 @@ namespace RALRORIO.OpenNI {
 	
 	
 	public struct ErrorCollectionIterator : System.Collections.Generic.IEnumerator<Status> {
-		internal ErrorCollection _;
+		internal ErrorCollection errors;
 		[CLSCompliant(false)]
 		internal unsafe XnModuleError *iterator;
 		internal bool started;
 
 		[CLSCompliant(false)]
-		public unsafe ErrorCollectionIterator(ErrorCollection _) {
-			this._ = _;
-			iterator = Unsafe.xnEnumerationErrorsGetFirst(_._);
+		public unsafe ErrorCollectionIterator(ErrorCollection errors) {
+			this.errors = errors;
+			iterator = Unsafe.xnEnumerationErrorsGetFirst(errors.handle);
 			started = false;
 		}
-		public unsafe void Reset() { iterator = Unsafe.xnEnumerationErrorsGetFirst(_._); started = false; }
+		public unsafe void Reset() { iterator = Unsafe.xnEnumerationErrorsGetFirst(errors.handle); started = false; }
 		
 		public unsafe Status Current { get {
 			// A null cursor, on an empty list or past the end, reads as Status.Ok rather than
@@ -171,22 +171,22 @@ namespace RALRORIO.OpenNI {
 	
 	public class Context : IDisposable {
 
-		internal unsafe XnContext *_;
-		public unsafe Context() { fixed (XnContext **p = &_) Check(Unsafe.xnInit(p)); }
+		internal unsafe XnContext *handle;
+		public unsafe Context() { fixed (XnContext **p = &handle) Check(Unsafe.xnInit(p)); }
 		/// <summary>
 		/// Start and Stop hand the status back to the caller. WaitAndUpdateAll throws instead.
 		/// </summary>
 		public unsafe Status Start() { unsafe {
-			return (Status)Unsafe.xnStartGeneratingAll(_);
+			return (Status)Unsafe.xnStartGeneratingAll(handle);
 		} }
 		public unsafe Status Stop() { unsafe {
-			return (Status)Unsafe.xnStopGeneratingAll(_);
+			return (Status)Unsafe.xnStopGeneratingAll(handle);
 		} }
 		public unsafe void WaitAndUpdateAll() { unsafe {
 			// Blocks until the native side reports an update, and throws on any nonzero status.
-			ErrorCollection.Check(Unsafe.xnWaitAndUpdateAll(_) );
+			ErrorCollection.Check(Unsafe.xnWaitAndUpdateAll(handle) );
 		} }
-		private unsafe void Shutdown() { Unsafe.xnShutdown(_);_ = (XnContext *)0;}
+		private unsafe void Shutdown() { Unsafe.xnShutdown(handle);handle = (XnContext *)0;}
 		static unsafe void Check(uint status) {
 			if (status != 0) throw new Exception(string.Format("{0,0:X8}: {1}", status, new String (Unsafe.xnGetStatusString(status))));
 		}
@@ -201,8 +201,8 @@ namespace RALRORIO.OpenNI {
 			if (disposing) {
 				// The context pointer is zeroed after shutdown so it no longer refers to the
 				// released context.
-				Unsafe.xnShutdown(_);
-				_ = (XnContext *)0;
+				Unsafe.xnShutdown(handle);
+				handle = (XnContext *)0;
 			}
 		}
 		public void Dispose() {
@@ -276,30 +276,30 @@ namespace RALRORIO.OpenNI {
 	}
 	public abstract class Node {
 
-		internal unsafe XnInternalNodeData *_;
+		internal unsafe XnInternalNodeData *handle;
 		internal Context context;
 		public Node() {}
 		internal unsafe void Create(Context context, ErrorCollection errors, int type) {
 			this.context = context;
-			fixed (XnInternalNodeData **p = &_) ErrorCollection.Check(Unsafe.xnCreateAnyProductionTree(context._, type, null, p, errors == null ? null : errors._));
+			fixed (XnInternalNodeData **p = &handle) ErrorCollection.Check(Unsafe.xnCreateAnyProductionTree(context.handle, type, null, p, errors == null ? null : errors.handle));
 		}
 	}
 	
 	public abstract class Generator : Node {
 
 		public unsafe Status Wait() { unsafe {
-			return (Status)Unsafe.xnWaitOneUpdateAll(context._, _);
+			return (Status)Unsafe.xnWaitOneUpdateAll(context.handle, handle);
 		} }
 		public unsafe Generator ViewPoint {set { unsafe {
 			// Passing null resets the viewpoint instead of copying another generator's.
-			if (value == null) ErrorCollection.Check(Unsafe.xnResetViewPoint(_));
-			else ErrorCollection.Check(Unsafe.xnSetViewPoint(_, value._));
+			if (value == null) ErrorCollection.Check(Unsafe.xnResetViewPoint(handle));
+			else ErrorCollection.Check(Unsafe.xnSetViewPoint(handle, value.handle));
 		} } }
 		[return: MarshalAs(UnmanagedType.U1)]
-		public unsafe bool IsViewPointAs(Generator other) {return Unsafe.xnIsViewPointAs(_, other._) != 0; }
+		public unsafe bool IsViewPointAs(Generator other) {return Unsafe.xnIsViewPointAs(handle, other.handle) != 0; }
 		
 		[return: MarshalAs(UnmanagedType.U1)]
-		public unsafe bool IsViewPointSupported(Generator other) {return Unsafe.xnIsViewPointSupported(_, other._) != 0; }
+		public unsafe bool IsViewPointSupported(Generator other) {return Unsafe.xnIsViewPointSupported(handle, other.handle) != 0; }
 	}
 	
 	
@@ -310,7 +310,7 @@ namespace RALRORIO.OpenNI {
 		public unsafe IntPtr LabelMap {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetLabelMap(_));
+					IntPtr result = new IntPtr(Unsafe.xnGetLabelMap(handle));
 					return result;
 				}
 			}
@@ -325,7 +325,7 @@ namespace RALRORIO.OpenNI {
 		public unsafe IntPtr Map {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetImageMap(_));
+					IntPtr result = new IntPtr(Unsafe.xnGetImageMap(handle));
 					return result;
 				}
 			}
@@ -340,8 +340,8 @@ namespace RALRORIO.OpenNI {
 			Create(context, errors, 6);
 			holder = GCHandle.Alloc(this);
 			void *cookie = GCHandle.ToIntPtr(holder).ToPointer();
-			fixed (void **h = &userCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterUserCallbacks(_, onUserEntered, onUserLeft, cookie, h));
-			fixed (void **h = &calibrationCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterCalibrationCallbacks(_, onCalibrationStart, onCalibrationEnd, cookie, h));
+			fixed (void **h = &userCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterUserCallbacks(handle, onUserEntered, onUserLeft, cookie, h));
+			fixed (void **h = &calibrationCallbackHandle) ErrorCollection.Check(Unsafe.xnRegisterCalibrationCallbacks(handle, onCalibrationStart, onCalibrationEnd, cookie, h));
 		}
 		// Static, so the delegates that native code holds stay alive.
 		private static unsafe UserGenerator From(void *cookie) { return (UserGenerator)GCHandle.FromIntPtr(new IntPtr(cookie)).Target; }
@@ -356,36 +356,36 @@ namespace RALRORIO.OpenNI {
 		private unsafe void Release() {
 			// The null check makes a second release a no-op. Callbacks are unregistered while the
 			// node pointer is still set, because the unregister calls take it.
-			if (_ != null) { UnregisterUserCallback(); _ = (XnInternalNodeData *)0; }
+			if (handle != null) { UnregisterUserCallback(); handle = (XnInternalNodeData *)0; }
 		}
-		public unsafe ushort Count { get { return Unsafe.xnGetNumberOfUsers(_); } }
+		public unsafe ushort Count { get { return Unsafe.xnGetNumberOfUsers(handle); } }
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsSkeletonTracking(ushort user) {
-			int status = Unsafe.xnIsSkeletonTracking(_, user);
+			int status = Unsafe.xnIsSkeletonTracking(handle, user);
 			return status != 0;
 		}
 		public unsafe void StartSkeletonTracking(ushort user) { 
-			ErrorCollection.Check(Unsafe.xnStartSkeletonTracking(_, user) );
+			ErrorCollection.Check(Unsafe.xnStartSkeletonTracking(handle, user) );
 		}
 		public unsafe void StopSkeletonTracking(ushort user) { 
-			ErrorCollection.Check(Unsafe.xnStopSkeletonTracking(_, user) );
+			ErrorCollection.Check(Unsafe.xnStopSkeletonTracking(handle, user) );
 		}
 		public unsafe void ResetSkeleton(ushort user) { 
-			ErrorCollection.Check(Unsafe.xnResetSkeleton(_, user) );
+			ErrorCollection.Check(Unsafe.xnResetSkeleton(handle, user) );
 		}
 		public unsafe void RequestSkeletonCalibration(ushort user, [MarshalAs(UnmanagedType.U1)]bool force) { 
 			// The native call takes an int, so the bool is passed as 1 or 0.
-			ErrorCollection.Check(Unsafe.xnRequestSkeletonCalibration(_, user, force ? 1 : 0) );
+			ErrorCollection.Check(Unsafe.xnRequestSkeletonCalibration(handle, user, force ? 1 : 0) );
 		}
 		public unsafe void SetSkeletonSmoothing(float factor) { 
-			ErrorCollection.Check(Unsafe.xnSetSkeletonSmoothing(_, factor) );
+			ErrorCollection.Check(Unsafe.xnSetSkeletonSmoothing(handle, factor) );
 		}
 
 		private unsafe void UnregisterUserCallback() {
-			Unsafe.xnUnregisterUserCallbacks(_, userCallbackHandle);
-			Unsafe.xnUnregisterCalibrationCallbacks(_, calibrationCallbackHandle);
-			// The handle is freed only after both native registrations are removed, so no callback
-			// can arrive through it once it is gone. GCHandle.Free throws if the handle was never
+			Unsafe.xnUnregisterUserCallbacks(handle, userCallbackHandle);
+			Unsafe.xnUnregisterCalibrationCallbacks(handle, calibrationCallbackHandle);
+			// holder is freed only after both native registrations are removed, so no callback
+			// can arrive through it once it is gone. GCHandle.Free throws if holder was never
 			// allocated.
 			holder.Free();
 		}
@@ -475,12 +475,12 @@ namespace RALRORIO.OpenNI {
 		public unsafe void SetJointActive(SkeletonJoint joint, [MarshalAs(UnmanagedType.U1)] bool active) { 
 			// The joint enum is cast to the native type by value, which relies on the matching
 			// numbers in SkeletonJoint.
-			ErrorCollection.Check(Unsafe.xnSetJointActive(_, (XnSkeletonJoint) joint, active ? 1 : 0 ) );
+			ErrorCollection.Check(Unsafe.xnSetJointActive(handle, (XnSkeletonJoint) joint, active ? 1 : 0 ) );
 		}
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
 			// Same guard as Release: a repeated Dispose does nothing once the node pointer has
 			// been cleared.
-			if (disposing) {if (_ != null) { UnregisterUserCallback(); _ = (XnInternalNodeData *)0; }}
+			if (disposing) {if (handle != null) { UnregisterUserCallback(); handle = (XnInternalNodeData *)0; }}
 		}
 		public void Dispose() {Dispose(true);GC.SuppressFinalize(this);}
 	}
@@ -493,7 +493,7 @@ namespace RALRORIO.OpenNI {
 			public unsafe IntPtr Map {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetDepthMap(_));
+					IntPtr result = new IntPtr(Unsafe.xnGetDepthMap(handle));
 					return result;
 				}
 			}
