@@ -64,7 +64,7 @@ namespace RALRORIO.OpenNI {
 			Unsafe.xnEnumerationErrorsFree(handle);
 			// The pointer is zeroed after freeing so that it no longer refers to released native
 			// memory.
-			handle = (XnEnumerationErrors *)0;
+			handle = null;
 		}
 		public unsafe void Clear() {
 			uint status = Unsafe.xnEnumerationErrorsClear(handle);
@@ -74,7 +74,7 @@ namespace RALRORIO.OpenNI {
 			if (disposing) {
 				Unsafe.xnEnumerationErrorsFree(handle);
 				// Zeroing after the free keeps later code from reusing the released list.
-				handle = (XnEnumerationErrors *)0;
+				handle = null;
 			}
 		}
 		public void Dispose() {
@@ -147,11 +147,11 @@ namespace RALRORIO.OpenNI {
 
 		private IntPtr h_;
 
-		public StringToCharPtr(string text) { unsafe {
+		public StringToCharPtr(string text) {
 			// StringToHGlobalAnsi allocates an unmanaged ANSI copy. The pointer from ToPointer
 			// stays valid only until Dispose frees it.
-			h_ = new IntPtr(Marshal.StringToHGlobalAnsi(text).ToPointer());
-		} }
+			h_ = Marshal.StringToHGlobalAnsi(text);
+		}
 
 		private void Release() { Marshal.FreeHGlobal(h_);}
 
@@ -186,7 +186,7 @@ namespace RALRORIO.OpenNI {
 			// Blocks until the native side reports an update, and throws on any nonzero status.
 			ErrorCollection.Check(Unsafe.xnWaitAndUpdateAll(handle) );
 		} }
-		private unsafe void Shutdown() { Unsafe.xnShutdown(handle);handle = (XnContext *)0;}
+		private unsafe void Shutdown() { Unsafe.xnShutdown(handle);handle = null;}
 		static unsafe void Check(uint status) {
 			if (status != 0) throw new Exception(string.Format("{0,0:X8}: {1}", status, new String (Unsafe.xnGetStatusString(status))));
 		}
@@ -202,7 +202,7 @@ namespace RALRORIO.OpenNI {
 				// The context pointer is zeroed after shutdown so it no longer refers to the
 				// released context.
 				Unsafe.xnShutdown(handle);
-				handle = (XnContext *)0;
+				handle = null;
 			}
 		}
 		public void Dispose() {
@@ -272,7 +272,7 @@ namespace RALRORIO.OpenNI {
 	}
 	
 	public enum Status {
-		Ok = (int)0,
+		Ok = 0,
 	}
 	public abstract class Node {
 
@@ -356,7 +356,7 @@ namespace RALRORIO.OpenNI {
 		private unsafe void Release() {
 			// The null check makes a second release a no-op. Callbacks are unregistered while the
 			// node pointer is still set, because the unregister calls take it.
-			if (handle != null) { UnregisterUserCallback(); handle = (XnInternalNodeData *)0; }
+			if (handle != null) { UnregisterUserCallback(); handle = null; }
 		}
 		public unsafe ushort Count { get { return Unsafe.xnGetNumberOfUsers(handle); } }
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -480,7 +480,7 @@ namespace RALRORIO.OpenNI {
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
 			// Same guard as Release: a repeated Dispose does nothing once the node pointer has
 			// been cleared.
-			if (disposing) {if (handle != null) { UnregisterUserCallback(); handle = (XnInternalNodeData *)0; }}
+			if (disposing) {if (handle != null) { UnregisterUserCallback(); handle = null; }}
 		}
 		public void Dispose() {Dispose(true);GC.SuppressFinalize(this);}
 	}
