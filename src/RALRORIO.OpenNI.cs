@@ -310,8 +310,7 @@ namespace RALRORIO.OpenNI {
 		public unsafe IntPtr LabelMap {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetLabelMap(handle));
-					return result;
+					return new IntPtr(Unsafe.xnGetLabelMap(handle));
 				}
 			}
 		}
@@ -325,8 +324,7 @@ namespace RALRORIO.OpenNI {
 		public unsafe IntPtr Map {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetImageMap(handle));
-					return result;
+					return new IntPtr(Unsafe.xnGetImageMap(handle));
 				}
 			}
 		}
@@ -361,8 +359,7 @@ namespace RALRORIO.OpenNI {
 		public unsafe ushort Count { get { return Unsafe.xnGetNumberOfUsers(handle); } }
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsSkeletonTracking(ushort user) {
-			int status = Unsafe.xnIsSkeletonTracking(handle, user);
-			return status != 0;
+			return Unsafe.xnIsSkeletonTracking(handle, user) != 0;
 		}
 		public unsafe void StartSkeletonTracking(ushort user) { 
 			ErrorCollection.Check(Unsafe.xnStartSkeletonTracking(handle, user) );
@@ -471,7 +468,7 @@ namespace RALRORIO.OpenNI {
 		/// <summary>
 		/// Any nonzero success value counts as true, not only 1.
 		/// </summary>
-		internal void PerformCalibrationEnd(uint user, int success) { bool args = success != 0; var evt = calibrationEnd; if (evt != null) evt((ushort) user, args);} 
+		internal void PerformCalibrationEnd(uint user, int success) { var evt = calibrationEnd; if (evt != null) evt((ushort) user, success != 0);} 
 		public unsafe void SetJointActive(SkeletonJoint joint, [MarshalAs(UnmanagedType.U1)] bool active) { 
 			// The joint enum is cast to the native type by value, which relies on the matching
 			// numbers in SkeletonJoint.
@@ -493,8 +490,7 @@ namespace RALRORIO.OpenNI {
 			public unsafe IntPtr Map {
 			get {
 				unsafe {
-					IntPtr result = new IntPtr(Unsafe.xnGetDepthMap(handle));
-					return result;
+					return new IntPtr(Unsafe.xnGetDepthMap(handle));
 				}
 			}
 		}
