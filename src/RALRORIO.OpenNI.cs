@@ -400,11 +400,11 @@ namespace RALRORIO.OpenNI {
 				userEntered = (System.Action<ushort>) System.Delegate.Remove(userEntered, value);
 			}
 		}
-		protected void raise_UserEntered(ushort value0) {
+		protected void raise_UserEntered(ushort user) {
 			// The delegate is copied to a local so that an unsubscribe between the null check and
 			// the call cannot leave a null to invoke.
 			System.Action<ushort> evt = userEntered;
-			if (evt != null) evt(value0);
+			if (evt != null) evt(user);
 		}
 
 		private System.Action<ushort> userLeft;
@@ -418,9 +418,9 @@ namespace RALRORIO.OpenNI {
 				userLeft = (System.Action<ushort>) System.Delegate.Remove(userLeft, value);
 			}
 		}
-		protected void raise_UserLeft(ushort value0) {
+		protected void raise_UserLeft(ushort user) {
 			System.Action<ushort> evt = userLeft;
-			if (evt != null) evt(value0);
+			if (evt != null) evt(user);
 		}
 
 		private System.Action<ushort> calibrationStart;
@@ -434,9 +434,9 @@ namespace RALRORIO.OpenNI {
 				calibrationStart = (System.Action<ushort>) System.Delegate.Remove(calibrationStart, value);
 			}
 		}
-		protected void raise_CalibrationStart(ushort value0) {
+		protected void raise_CalibrationStart(ushort user) {
 			System.Action<ushort> evt = calibrationStart;
-			if (evt != null) evt(value0);
+			if (evt != null) evt(user);
 		}
 
 		private System.Action<ushort, bool> calibrationEnd;
@@ -450,9 +450,9 @@ namespace RALRORIO.OpenNI {
 				calibrationEnd = (System.Action<ushort, bool>) System.Delegate.Remove(calibrationEnd, value);
 			}
 		}
-		protected void raise_CalibrationEnd(ushort value0, [MarshalAs(UnmanagedType.U1)] bool value1) {
+		protected void raise_CalibrationEnd(ushort user, [MarshalAs(UnmanagedType.U1)] bool success) {
 			System.Action<ushort, bool> evt = calibrationEnd;
-			if (evt != null) evt(value0, value1);
+			if (evt != null) evt(user, success);
 		}
 
 		/// <summary>
